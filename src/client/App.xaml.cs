@@ -1,0 +1,8 @@
+using System.Windows;
+
+namespace client
+{
+    public partial class App : Application
+    {
+    }
+}
