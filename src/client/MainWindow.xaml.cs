@@ -30,8 +30,6 @@ namespace client
             req = new AdapterReq();
             sub = new AdapterSub();
             rep = new AdapterRep();
-            sub.Start();
-            rep.Start();
             rep.Start();
             timer = new DispatcherTimer();
             // TimeSpan ticks are 100 ns, so 10000000 ticks gives a one-second refresh.
