@@ -1,0 +1,129 @@
+using System;
+using System.Collections.Generic;
+using System.Diagnostics;
+using System.Linq;
+using System.Threading;
+using System.Threading.Tasks;
+using BridaBex;
+using client;
+using Controller;
+using Xunit;
+using ZeroMQ;
+
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
+namespace client.Tests
+{
+    /// <summary>
+    /// The adapters use fixed ports and AdapterRep never releases 5557, so one controller and one
+    /// set of adapters serve the whole run, created and started as MainWindow does.
+    /// </summary>
+    public class ClientFixture : IDisposable
+    {
+        internal ControllerStandIn Controller = new ControllerStandIn();
+        internal AdapterReq Req;
+        internal AdapterSub Sub;
+        internal AdapterRep Rep;
+
+        public ClientFixture()
+        {
+            Controller.Start();
+            Req = new AdapterReq();
+            Sub = new AdapterSub();
+            Rep = new AdapterRep();
+            Rep.Start();
+        }
+
+        public void Dispose()
+        {
+            Sub.Stop();
+            Rep.Stop();
+            Controller.Stop();
+        }
+    }
+
+    public class JobTests : IClassFixture<ClientFixture>
+    {
+        private readonly ClientFixture f;
+
+        public JobTests(ClientFixture fixture)
+        {
+            f = fixture;
+        }
+
+        private static bool WaitFor(Func<bool> condition)
+        {
+            Stopwatch watch = Stopwatch.StartNew();
+            while (watch.Elapsed < TimeSpan.FromSeconds(10))
+            {
+                if (condition()) return true;
+                Thread.Sleep(50);
+            }
+            return false;
+        }
+
+        private int SubCount(string line)
+        {
+            lock (AdapterSub.threadlock)
+            {
+                return f.Sub.ValueList.ToArray().Count(s => s == line);
+            }
+        }
+
+        private CNC_REP_WRITE_CLASS Write(string key, string value)
+        {
+            return f.Req.WriteRequest(new List<KeyValueItem> { new KeyValueItem { key = key, value = value } });
+        }
+
+        [Fact]
+        public void Handshake_IsAnsweredAndTheControllerGetsTheVerificationCode()
+        {
+            Assert.Equal(PackageID.CNC_REP_INIT, f.Req.InitRequest().ID);
+            Assert.True(WaitFor(() => f.Rep.ValueList.ToArray().Contains("123123")));
+        }
+
+        [Fact]
+        public void Write_ThenRead_ReturnsTheValueWritten()
+        {
+            Assert.Equal(PackageID.CNC_REP_WRITE, Write("X", "12").ID);
+            CNC_REP_READ_CLASS read = f.Req.ReadRequest(new List<KeyItem> { new KeyItem { key = "X" } });
+            Assert.Equal("X", read.Items[0].key);
+            Assert.Equal("12", read.Items[0].value);
+            Assert.Contains("X==12", f.Req.ValueList);
+        }
+
+        [Fact]
+        public void DataView_PublishesValuesUntilClosed()
+        {
+            Write("V", "7");
+            Assert.Equal(PackageID.CNC_REP_OPENDATAVIEW, f.Req.OpenDataView(new List<KeyItem> { new KeyItem { key = "V" } }, 200).ID);
+            Assert.True(WaitFor(() => SubCount("V==7") >= 2));
+            Assert.Equal(PackageID.CNC_REP_CLOSEDATAVIEW, f.Req.CloseDataView().ID);
+            Assert.True(WaitFor(() =>
+            {
+                int before = SubCount("V==7");
+                Thread.Sleep(1000);
+                return SubCount("V==7") == before;
+            }));
+        }
+
+        [Fact]
+        public void ControllerLog_LandsInTheSubscriberList()
+        {
+            Write("L", "1");
+            Assert.True(WaitFor(() => SubCount("write L=1") > 0));
+        }
+
+        [Fact]
+        public void Rep_AnswersAMessageWithoutIdWithRepUnknown()
+        {
+            ZeroMQPort port = new ZeroMQPort(ZSocketType.REQ);
+            port.Connect("tcp://127.0.0.1:5557");
+            port.Send(new ZFrame("{}"));
+            Task<ZFrame> reply = Task.Run(() => port.Receive());
+            Assert.True(reply.Wait(TimeSpan.FromSeconds(10)));
+            Assert.Contains("\"ID\": \"REP_UNKNOWN\"", reply.Result.ReadString());
+            port.Dispose();
+        }
+    }
+}
