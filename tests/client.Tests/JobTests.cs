@@ -5,7 +5,6 @@ using System.Linq;
 using System.Threading;
 using System.Threading.Tasks;
 using BridaBex;
-using client;
 using Controller;
 using Xunit;
 using ZeroMQ;
@@ -115,14 +114,13 @@ namespace client.Tests
         }
 
         [Fact]
-        public void Rep_AnswersAMessageWithoutIdWithRepUnknown()
+        public async Task Rep_AnswersAMessageWithoutIdWithRepUnknown()
         {
             ZeroMQPort port = new ZeroMQPort(ZSocketType.REQ);
             port.Connect("tcp://127.0.0.1:5557");
             port.Send(new ZFrame("{}"));
-            Task<ZFrame> reply = Task.Run(() => port.Receive());
-            Assert.True(reply.Wait(TimeSpan.FromSeconds(10)));
-            Assert.Contains("\"ID\": \"REP_UNKNOWN\"", reply.Result.ReadString());
+            ZFrame reply = await Task.Run(() => port.Receive()).WaitAsync(TimeSpan.FromSeconds(10));
+            Assert.Contains("\"ID\": \"REP_UNKNOWN\"", reply.ReadString());
             port.Dispose();
         }
     }
