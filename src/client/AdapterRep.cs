@@ -48,17 +48,23 @@ namespace client
 
                         JsonTextReader reader = new JsonTextReader(new StringReader(msg));
                         string Id = null;
-                        while (reader.Read())
+                        try
                         {
-                            if (reader.Value != null && reader.Value.ToString().Equals("ID"))
+                            while (reader.Read())
                             {
-                                reader.Read();
-                                Id = reader.Value.ToString();
-                                break;
+                                if (reader.Value != null && reader.Value.ToString().Equals("ID"))
+                                {
+                                    reader.Read();
+                                    Id = reader.Value?.ToString();
+                                    break;
+                                }
                             }
                         }
-                        // A message without an ID still gets a REP_UNKNOWN reply, so the REP
-                        // send/receive order holds.
+                        catch (JsonReaderException)
+                        {
+                        }
+                        // A message that is not JSON, or has no ID or a null one, still gets a
+                        // REP_UNKNOWN reply, so the REP send/receive order holds.
                         if (Id == null)
                         {
                             this.Process_ADP_REP_UNKNOWN();

@@ -52,16 +52,22 @@ namespace client
                         // matching package class parses the whole text.
                         JsonTextReader reader = new JsonTextReader(new StringReader(msg));
                         string Id = null;
-                        while (reader.Read())
+                        try
                         {
-                            if (reader.Value != null && reader.Value.ToString().Equals("ID"))
+                            while (reader.Read())
                             {
-                                // Steps to the token after the key, which holds the enum name
-                                // written by StringEnumConverter.
-                                reader.Read();
-                                Id = reader.Value.ToString();
-                                break;
+                                if (reader.Value != null && reader.Value.ToString().Equals("ID"))
+                                {
+                                    // Steps to the token after the key, which holds the enum name
+                                    // written by StringEnumConverter.
+                                    reader.Read();
+                                    Id = reader.Value?.ToString();
+                                    break;
+                                }
                             }
+                        }
+                        catch (JsonReaderException)
+                        {
                         }
                         if (Id == null) { this.Process_UNKNOWN(); continue; }
 
@@ -121,18 +127,12 @@ namespace client
             }
         }
 
+        /// <summary>
+        /// A SUB socket cannot send, so a message that is not JSON, has no usable ID or an unknown
+        /// one is dropped.
+        /// </summary>
         private void Process_UNKNOWN()
         {
-            string js = "";
-            REP_UNKNOWN_CLASS pkg = new REP_UNKNOWN_CLASS();
-            if (pkg.TryGetJson(out js))
-            {
-                port.Send(new ZFrame(js));
-            }
-            else
-            {
-                port.Send(new ZFrame("Exception"));
-            }
         }
 
         /// <summary>

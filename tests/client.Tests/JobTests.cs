@@ -2,6 +2,8 @@ using System;
 using System.Collections.Generic;
 using System.Diagnostics;
 using System.Linq;
+using System.Net;
+using System.Net.Sockets;
 using System.Threading;
 using System.Threading.Tasks;
 using BridaBex;
@@ -50,7 +52,7 @@ namespace client.Tests
             f = fixture;
         }
 
-        private static bool WaitFor(Func<bool> condition)
+        internal static bool WaitFor(Func<bool> condition)
         {
             Stopwatch watch = Stopwatch.StartNew();
             while (watch.Elapsed < TimeSpan.FromSeconds(10))
@@ -113,15 +115,65 @@ namespace client.Tests
             Assert.True(WaitFor(() => SubCount("write L=1") > 0));
         }
 
-        [Fact]
-        public async Task Rep_AnswersAMessageWithoutIdWithRepUnknown()
+        [Theory]
+        [InlineData("{}")]
+        [InlineData("not json")]
+        [InlineData("{\"ID\": null}")]
+        public async Task Rep_AnswersAMessageWithoutUsableIdWithRepUnknown(string msg)
         {
             ZeroMQPort port = new ZeroMQPort(ZSocketType.REQ);
             port.Connect("tcp://127.0.0.1:5557");
-            port.Send(new ZFrame("{}"));
+            port.Send(new ZFrame(msg));
             ZFrame reply = await Task.Run(() => port.Receive()).WaitAsync(TimeSpan.FromSeconds(10));
             Assert.Contains("\"ID\": \"REP_UNKNOWN\"", reply.ReadString());
             port.Dispose();
+        }
+    }
+
+    /// <summary>
+    /// Publishes on 5556 itself, in place of the controller, so it waits for the port to be free
+    /// before and after.
+    /// </summary>
+    public class SubscriberTests
+    {
+        private static bool PortFree()
+        {
+            try
+            {
+                TcpListener listener = new TcpListener(IPAddress.Loopback, 5556);
+                listener.Start();
+                listener.Stop();
+                return true;
+            }
+            catch (SocketException)
+            {
+                return false;
+            }
+        }
+
+        [Fact]
+        public void Sub_KeepsReceivingAfterMessagesWithoutUsableId()
+        {
+            Assert.True(JobTests.WaitFor(PortFree));
+            ZeroMQPort pub = new ZeroMQPort(ZSocketType.PUB);
+            pub.Bind("tcp://127.0.0.1:5556");
+            AdapterSub sub = new AdapterSub();
+            CNC_PUB_LOG_CLASS log = new CNC_PUB_LOG_CLASS { Value = "line" };
+            string js;
+            log.TryGetJson(out js);
+            bool received = JobTests.WaitFor(() =>
+            {
+                foreach (string msg in new[] { "{}", "not json", "{\"ID\": null}", "{\"ID\": \"CNC_REP_SCRIPT\"}", js })
+                    pub.Send(new ZFrame(msg));
+                lock (AdapterSub.threadlock)
+                {
+                    return sub.ValueList.Count >= 2;
+                }
+            });
+            sub.Stop();
+            pub.Dispose();
+            Assert.True(JobTests.WaitFor(PortFree));
+            Assert.True(received);
         }
     }
 }
