@@ -116,7 +116,11 @@ namespace client
             else
                 port.Send(new ZFrame("Exception"));
 
-            ValueList.Add(pkg2.Vercode);
+            // MainWindow's timer copies the list on the UI thread under the same lock.
+            lock (ValueList)
+            {
+                ValueList.Add(pkg2.Vercode);
+            }
         }
 
         private void Process_ADP_REP_UNKNOWN()

@@ -106,7 +106,10 @@ namespace client
                 Process_UNKNOWN(); return;
             }
             // Only the log text is kept; Tag and PubTimeStamp are dropped.
-            ValueList.Add(pkg.Value);
+            lock (threadlock)
+            {
+                ValueList.Add(pkg.Value);
+            }
         }
 
         private void Process_CNC_PUB_DATAVIEW(string js)

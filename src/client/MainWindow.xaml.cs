@@ -125,10 +125,13 @@ namespace client
                     listSub.Items.Add(str);
                 }
             }
-            listCNCRequest.Items.Clear();
-            foreach(String str in rep.ValueList)
+            lock (rep.ValueList)
             {
-                listCNCRequest.Items.Add(str);
+                listCNCRequest.Items.Clear();
+                foreach(String str in rep.ValueList)
+                {
+                    listCNCRequest.Items.Add(str);
+                }
             }
         }
 
