@@ -135,7 +135,7 @@ namespace client
         }
         public void Dispose()
         {
-
+            port.Dispose();
         }
     }
 }
