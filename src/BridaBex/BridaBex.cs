@@ -100,15 +100,15 @@ namespace BridaBex
         {
             base.CopyFrom(package);
 
-            var CNC_REP_UNKNOWN = package as REP_UNKNOWN_CLASS;
-            if (CNC_REP_UNKNOWN == null)
-                throw new Exception("package is not CNC_REP_UNKNOWN_CLASS");
+            var REP_UNKNOWN = package as REP_UNKNOWN_CLASS;
+            if (REP_UNKNOWN == null)
+                throw new Exception("package is not REP_UNKNOWN_CLASS");
 
-            REQ = CNC_REP_UNKNOWN.REQ;
-            Reason = CNC_REP_UNKNOWN.Reason;
-            Message = CNC_REP_UNKNOWN.Message;
-            RequestTimeStamp = CNC_REP_UNKNOWN.RequestTimeStamp;
-            ResponseTimeStamp = CNC_REP_UNKNOWN.ResponseTimeStamp;
+            REQ = REP_UNKNOWN.REQ;
+            Reason = REP_UNKNOWN.Reason;
+            Message = REP_UNKNOWN.Message;
+            RequestTimeStamp = REP_UNKNOWN.RequestTimeStamp;
+            ResponseTimeStamp = REP_UNKNOWN.ResponseTimeStamp;
         }
     }
 
@@ -132,13 +132,13 @@ namespace BridaBex
         {
             base.CopyFrom(package);
 
-            var ADP_REQ_READ = package as ADP_REQ_INIT_CLASS;
-            if (ADP_REQ_READ == null)
-                throw new Exception("package is not ADP_REQ_READ");
+            var ADP_REQ_INIT = package as ADP_REQ_INIT_CLASS;
+            if (ADP_REQ_INIT == null)
+                throw new Exception("package is not ADP_REQ_INIT");
 
-            IP = ADP_REQ_READ.IP;
-            Port = ADP_REQ_READ.Port;
-            RequestTimeStamp = ADP_REQ_READ.RequestTimeStamp;
+            IP = ADP_REQ_INIT.IP;
+            Port = ADP_REQ_INIT.Port;
+            RequestTimeStamp = ADP_REQ_INIT.RequestTimeStamp;
         }
     }
 
