@@ -32,8 +32,7 @@ namespace client
             rep = new AdapterRep();
             rep.Start();
             timer = new DispatcherTimer();
-            // TimeSpan ticks are 100 ns, so 10000000 ticks gives a one-second refresh.
-            timer.Interval = new TimeSpan(10000000);
+            timer.Interval = new TimeSpan(TimeSpan.TicksPerSecond);
             timer.Tick += new EventHandler(timer_Tick);
             timer.Start();
         }
